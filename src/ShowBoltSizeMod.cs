@@ -4,6 +4,8 @@ using System.Reflection;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(ShowBoltSizeMelon.ShowBoltSizeMod), "ShowBoltSize", "1.4.0", null)]
+
 namespace ShowBoltSizeMelon
 {
     public class ShowBoltSizeMod : MelonMod
