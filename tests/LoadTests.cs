@@ -1,29 +1,10 @@
 using System;
 using System.IO;
 using ShowBoltSizeMelon;
-using Tomlet;
-using UnityEngine;
 using Xunit;
-
-// The stand-ins hold one scene and one preferences file, as the engine and the loader do.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ShowBoltSize.Tests
 {
-    /// <summary>Each test starts from an empty scene and with no preferences file.</summary>
-    public abstract class SceneTest
-    {
-        protected const string PrefsFile = "UserData/MelonPreferences.cfg";
-
-        protected SceneTest()
-        {
-            Host.Reset();
-            if (File.Exists(PrefsFile)) File.Delete(PrefsFile);
-        }
-
-        protected static T Saved<T>(string key) => TomletMain.To<T>(TomlParser.ParseFile(PrefsFile).GetSubTable("ShowBoltSize").GetValue(key));
-    }
-
     public class LoadTests : SceneTest
     {
         [Fact]
