@@ -90,6 +90,12 @@ namespace ShowBoltSize.Example
                     camera.forward = new Vector3(0f, 1f, 0f);
                 else if (word.StartsWith("aim="))
                     camera.forward = (GameObject.Find(value).transform.position - camera.position).normalized;
+                else if (word.StartsWith("scroll="))
+                    Host.Scroll = Number(value);
+                else if (word == "toggle")
+                    Host.ToggleClicked = true;
+                else if (word.StartsWith("font="))
+                    Host.SliderDraggedTo = Number(value);
                 else if (Enum.TryParse(word, out KeyCode key))
                     Host.KeysDown.Add(key);
                 else

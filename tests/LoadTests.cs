@@ -22,8 +22,7 @@ namespace ShowBoltSize.Tests
         [Fact]
         public void LoadKeepsSavedPreferences()
         {
-            Directory.CreateDirectory("UserData");
-            File.WriteAllText(PrefsFile, "[ShowBoltSize]\nFastScrew = true\nFontSize = 26\n");
+            SavePrefs("FastScrew = true\nFontSize = 26\n");
             new ShowBoltSizeMod().OnInitializeMelon();
 
             Assert.True(Saved<bool>("FastScrew"));

@@ -21,6 +21,12 @@ namespace ShowBoltSize.Tests
             if (File.Exists(PrefsFile)) File.Delete(PrefsFile);
         }
 
+        protected static void SavePrefs(string toml)
+        {
+            Directory.CreateDirectory("UserData");
+            File.WriteAllText(PrefsFile, "[ShowBoltSize]\n" + toml);
+        }
+
         protected static T Saved<T>(string key) => TomletMain.To<T>(TomlParser.ParseFile(PrefsFile).GetSubTable("ShowBoltSize").GetValue(key));
 
         /// <summary>The number beside the crosshair: the label drawn last, over its shadow.</summary>
