@@ -27,8 +27,9 @@ namespace ShowBoltSize.Example
                     Console.WriteLine("  gui " + drawn);
                 foreach (var name in new[] { "Bolt8", "Bolt10" })
                 {
-                    var mat = Material(GameObject.Find(name));
-                    Console.WriteLine($"  {name}: BoltTightness {Ints(GameObject.Find(name))[0].Value}, shader {mat.shader.name}, queue {mat.renderQueue}, _Color {mat.GetColor("_Color")}");
+                    var bolt = GameObject.Find(name);
+                    var mat = Material(bolt);
+                    Console.WriteLine($"  {name}: BoltTightness {Ints(bolt)[0].Value}, shader {mat.shader.name}, queue {mat.renderQueue}, _Color {mat.GetColor("_Color")}");
                 }
             }
         }
