@@ -602,8 +602,7 @@ namespace ShowBoltSizeMelon
                 object variables = GetProp(fsm, "Variables");
                 if (variables == null) return false;
 
-                object arrObj = GetProp(variables, "FloatVariables");
-                Array arr = arrObj as Array;
+                Array arr = GetProp(variables, "FloatVariables") as Array;
                 if (arr == null) return false;
 
                 for (int i = 0; i < arr.Length; i++)
@@ -653,8 +652,7 @@ namespace ShowBoltSizeMelon
                 object variables = GetProp(fsm, "Variables");
                 if (variables == null) return false;
 
-                object arrObj = GetProp(variables, "IntVariables");
-                Array arr = arrObj as Array;
+                Array arr = GetProp(variables, "IntVariables") as Array;
                 if (arr == null) return false;
 
                 for (int i = 0; i < arr.Length; i++)
@@ -707,8 +705,7 @@ namespace ShowBoltSizeMelon
                 object variables = GetProp(fsm, "Variables");
                 if (variables == null) return false;
 
-                object arrObj = GetProp(variables, "IntVariables");
-                Array arr = arrObj as Array;
+                Array arr = GetProp(variables, "IntVariables") as Array;
                 if (arr == null) return false;
 
                 for (int i = 0; i < arr.Length; i++)
@@ -765,8 +762,7 @@ namespace ShowBoltSizeMelon
                 object variables = GetProp(fsm, "Variables");
                 if (variables == null) return false;
 
-                object arrObj = GetProp(variables, "IntVariables");
-                Array arr = arrObj as Array;
+                Array arr = GetProp(variables, "IntVariables") as Array;
                 if (arr == null) return false;
 
                 varsOut = new List<IntVar>(arr.Length);
